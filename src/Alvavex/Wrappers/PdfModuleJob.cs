@@ -1,0 +1,160 @@
+namespace Alvavex.Wrappers
+{
+    using System;
+
+    public class JobException : Exception {
+        private uint errorCode_;
+        public JobException(string error, uint errorCode) : base(error) {
+            errorCode_ = errorCode;
+        }
+
+        public uint ErrorCode {
+            get {
+                return errorCode_;
+            }
+        }
+    }
+
+    public class PdfModuleJob : IDisposable {
+        private bool disposed_ = false;
+        private PdfModuleLibrary lib_;
+        private IntPtr handle_ = IntPtr.Zero;
+        public PdfModuleJob() {
+            lib_ = PdfModuleLibrary.Instance;
+            if (lib_.createJob(ref handle_) != 0) {
+                throw new JobException("Cannot create job", 100);
+            }
+            if(handle_ == IntPtr.Zero)
+            {
+                throw new JobException("Job handle corrupted", 100);
+            }
+            this.SetProperty(AlvavexProperty.LibraryNameSuffix, lib_.Suffix);
+        }
+
+        ~PdfModuleJob() {
+            Dispose(false);
+        }
+
+        public void Dispose() {
+            Dispose(true);
+        }
+
+        public void Dispose(bool explicitCall) {
+            if (disposed_) {
+                return;
+            }
+            if (explicitCall) {
+                if (lib_.freeJob(ref handle_) != 0) {
+                    throw new JobException("Cannot free job", 100);
+                }
+            }
+
+            handle_ = IntPtr.Zero;
+            disposed_ = true;
+            GC.SuppressFinalize(this);
+        }
+
+        public void Execute() {
+            var status = lib_.execute(handle_);
+            if (status > 0) {
+                var x = getErrorText();
+                throw new JobException(x, status);
+            }
+        }
+
+        public uint ExecuteNoThrow()
+        {
+            return lib_.execute(handle_);
+        }
+
+        public uint GetVersion()
+        {
+            return lib_.getVersion();
+        }
+
+        public string getErrorText() {
+            return lib_.getErrorText(handle_);
+        }
+
+        public void SetProperty(string key, string value) {
+            var res = lib_.setProperty(handle_, key, value);
+            if (res > 0) {
+                var x = getErrorText();
+                throw new JobException(x, res);
+            }
+        }
+
+        public void SetProperty(AlvavexProperty prop, string value)
+        {
+            SetProperty(prop.GetDescription(), value);
+        }
+
+        public void SetSubProperty(AlvavexProperty prop, AlvavexProperty sub, string value)
+        {
+            SetProperty(prop.GetDescription() + "." + sub.GetDescription(), value);
+        }
+
+        public string GetProperty(string key) {
+            string value = "";
+            var res = lib_.getProperty(handle_, key, out value);
+            if (res > 0) {
+                var x = getErrorText();
+                throw new JobException(x, res);
+            }
+            return value;
+        }
+
+        public string GetProperty(AlvavexProperty prop)
+        {
+            return GetProperty(prop.GetDescription());
+        }
+
+        public string GetSubProperty(AlvavexProperty prop, AlvavexProperty subprop)
+        {
+            return GetProperty(prop.GetDescription() + "." + subprop.GetDescription());
+        }
+
+        /// <summary>
+        /// Returns value as long if it is a long, else returns default
+        /// </summary>
+        /// <param name="prop"></param>
+        /// <param name="defaultValue"></param>
+        /// <returns></returns>
+        public long GetPropertyAsLong(AlvavexProperty prop, long defaultValue = 0)
+        {
+            long check = -1;
+            if (long.TryParse(GetProperty(prop.GetDescription()), out check))
+            {
+                return check;
+            }
+            return defaultValue;
+        }
+
+        /// <summary>
+        /// Returns value as bool if the value is true or false, else returns default
+        /// </summary>
+        /// <param name="prop"></param>
+        /// <param name="defaultValue"></param>
+        /// <returns></returns>
+        public bool GetPropertyAsBool(AlvavexProperty prop, bool defaultValue = false)
+        {
+            long check = -1;
+            if (long.TryParse(GetProperty(prop.GetDescription()), out check))
+            {
+                return check != 0;
+            }
+            return defaultValue;
+        }
+
+        public string GetVersionText() {
+            return lib_.getVersionText();
+        }
+
+        private IntPtr getHandle() {
+            if (disposed_) {
+                throw new JobException("Object was already disposed", 100);
+            }
+            return handle_;
+        }
+    }
+}
