@@ -477,6 +477,8 @@ namespace Alvavex.Wrappers
         PageSelection,
         Crash,
         Configuration,
-        IncludeFontInfo
+        IncludeFontInfo,
+        CheckMask,
+        GetPageInfo
     };
 }

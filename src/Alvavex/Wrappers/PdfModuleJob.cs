@@ -1,5 +1,6 @@
 namespace Alvavex.Wrappers
 {
+    using FairbrieftClient.UI;
     using System;
 
     public class JobException : Exception {
@@ -86,12 +87,12 @@ namespace Alvavex.Wrappers
 
         public void SetProperty(AlvavexProperty prop, string value)
         {
-            SetProperty(prop.GetDescription(), value);
+            SetProperty(EnumUtils.GetEnumDescription(prop), value);
         }
 
         public void SetSubProperty(AlvavexProperty prop, AlvavexProperty sub, string value)
         {
-            SetProperty(prop.GetDescription() + "." + sub.GetDescription(), value);
+            SetProperty(EnumUtils.GetEnumDescription(prop) + "." + EnumUtils.GetEnumDescription(sub), value);
         }
 
         public string GetProperty(string key) {
@@ -106,12 +107,12 @@ namespace Alvavex.Wrappers
 
         public string GetProperty(AlvavexProperty prop)
         {
-            return GetProperty(prop.GetDescription());
+            return GetProperty(EnumUtils.GetEnumDescription(prop));
         }
 
         public string GetSubProperty(AlvavexProperty prop, AlvavexProperty subprop)
         {
-            return GetProperty(prop.GetDescription() + "." + subprop.GetDescription());
+            return GetProperty(EnumUtils.GetEnumDescription(prop) + "." + EnumUtils.GetEnumDescription(subprop));
         }
 
         /// <summary>
@@ -123,7 +124,7 @@ namespace Alvavex.Wrappers
         public long GetPropertyAsLong(AlvavexProperty prop, long defaultValue = 0)
         {
             long check = -1;
-            if (long.TryParse(GetProperty(prop.GetDescription()), out check))
+            if (long.TryParse(GetProperty(EnumUtils.GetEnumDescription(prop)), out check))
             {
                 return check;
             }
@@ -139,7 +140,7 @@ namespace Alvavex.Wrappers
         public bool GetPropertyAsBool(AlvavexProperty prop, bool defaultValue = false)
         {
             long check = -1;
-            if (long.TryParse(GetProperty(prop.GetDescription()), out check))
+            if (long.TryParse(GetProperty(EnumUtils.GetEnumDescription(prop)), out check))
             {
                 return check != 0;
             }

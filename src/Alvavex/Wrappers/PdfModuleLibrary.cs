@@ -67,6 +67,9 @@ namespace Alvavex.Wrappers
         private delegate uint setGetVersionDel();
 
         [UnmanagedFunctionPointer(CallingConvention.StdCall)]
+        private delegate uint getErrorTextDel(IntPtr ptr, byte[] value, UIntPtr maxLength);
+
+        [UnmanagedFunctionPointer(CallingConvention.StdCall)]
         private delegate uint getVersionTextDel([MarshalAs(UnmanagedType.LPStr)] StringBuilder value, 
                                                 UIntPtr maxLength);
 
@@ -161,7 +164,10 @@ namespace Alvavex.Wrappers
 
         public string getErrorText(IntPtr job)
         {
-            return "TODO";
+            var funct = (getErrorTextDel)Marshal.GetDelegateForFunctionPointer(functionJobGetError_, typeof(getErrorTextDel));
+            var buffer = new byte[1000];
+            funct(job, buffer, (UIntPtr)buffer.Length);
+            return Encoding.UTF8.GetString(buffer, 0, Array.IndexOf(buffer, (byte)0));
         }
 
         public uint createJob(ref IntPtr ptr) {

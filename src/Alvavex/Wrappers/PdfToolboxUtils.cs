@@ -13,7 +13,7 @@ namespace Alvavex.Wrappers
     using System.Linq;
 
     /// <summary>
-    /// Each method creates and disposes its own PdfToolboxJob, so no job state is shared between
+    /// Each method creates and disposes its own PdfModuleJob, so no job state is shared between
     /// calls.
     /// </summary>
     public static class PdfToolboxUtils
@@ -24,20 +24,20 @@ namespace Alvavex.Wrappers
         /// </summary>
         public static bool IsCheckMaskValid(string LicCompany, string LicKey, string PDFPath, string Mask, string Password, out string MaskViolations)
         {
-            using (var job = new PdfToolboxJob())
+            using (var job = new PdfModuleJob())
             {
-                job.SetProperty(PdfToolboxProperties.LicenseCompany, LicCompany);
-                job.SetProperty(PdfToolboxProperties.LicenseKey, LicKey);
-                job.SetProperty(PdfToolboxProperties.InputFilename, PDFPath);
-                job.SetProperty(PdfToolboxProperties.OutputFormat, "FormatInfo");
-                job.SetProperty(PdfToolboxProperties.GetPageInfo, "1");
-                job.SetProperty(PdfToolboxProperties.FilterInfo, "DocInfoDir,RtfBookmarks,EmbeddedFilesInfo,FontsInfo,ImagesInfo");
-                job.SetProperty(PdfToolboxProperties.EmbeddedFilesInfoFilter, "EmbeddedFiles;Epdf");
-                job.SetProperty(PdfToolboxProperties.CheckMask, Mask);
+                job.SetProperty(AlvavexProperty.LicenseCompany, LicCompany);
+                job.SetProperty(AlvavexProperty.LicenseKey, LicKey);
+                job.SetProperty(AlvavexProperty.InputFilename, PDFPath);
+                job.SetProperty(AlvavexProperty.OutputFormat, "FormatInfo");
+                job.SetProperty(AlvavexProperty.GetPageInfo, "1");
+                job.SetProperty(AlvavexProperty.FilterInfo, "DocInfoDir,RtfBookmarks,EmbeddedFilesInfo,FontsInfo,ImagesInfo");
+                job.SetProperty(AlvavexProperty.EmbeddedFilesInfoFilter, "EmbeddedFiles;Epdf");
+                job.SetProperty(AlvavexProperty.CheckMask, Mask);
                 // A blank password is never passed, so unencrypted files run without one.
                 if (!String.IsNullOrWhiteSpace(Password))
                 {
-                    job.SetProperty(PdfToolboxProperties.EncryptDocumentPassword, Password);
+                    job.SetProperty(AlvavexProperty.EncryptDocumentPassword, Password);
                 }
                 job.Execute();
 
@@ -123,7 +123,7 @@ namespace Alvavex.Wrappers
         /// </summary>
         public static string ConvertPDF(string InputFile, string OutputFile, string TargetVersion, string LicCompany, string LicKey)
         {
-            using (var job = new PdfToolboxJob())
+            using (var job = new PdfModuleJob())
             {
                 job.SetProperty(AlvavexProperty.LicenseCompany, LicCompany);
                 job.SetProperty(AlvavexProperty.LicenseKey, LicKey);

@@ -6,6 +6,7 @@ using System.IO;
 using System.Windows;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
+using System.Windows.Media;
 
 namespace FairbrieftClient.UI
 {
@@ -169,6 +170,57 @@ namespace FairbrieftClient.UI
     public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
     {
       return DependencyProperty.UnsetValue;
+    }
+  }
+
+  /// <summary>
+  /// Non-bool values, null included, pass through unchanged.
+  /// </summary>
+  public class InverseBooleanConverter : IValueConverter
+  {
+    public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+    {
+      if (value is bool Flag)
+        return !Flag;
+      return value;
+    }
+
+    public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+    {
+      throw new NotSupportedException();
+    }
+  }
+
+  /// <summary>
+  /// Takes a bool?: only false is visible; true and null (not known yet) collapse.
+  /// </summary>
+  public class InverseTernaryBooleanToVisibilityConverter : IValueConverter
+  {
+    public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+    {
+      return (value is bool Flag && !Flag) ? Visibility.Visible : Visibility.Collapsed;
+    }
+
+    public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+    {
+      throw new NotSupportedException();
+    }
+  }
+
+  /// <summary>
+  /// Greys the preview while its processing is below 100 percent; a finished or missing value
+  /// leaves it clear.
+  /// </summary>
+  public class PercentageBackgroundColor : IValueConverter
+  {
+    public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+    {
+      return (value != null && System.Convert.ToDouble(value) < 100) ? Brushes.LightGray : Brushes.Transparent;
+    }
+
+    public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+    {
+      throw new NotSupportedException();
     }
   }
 }

@@ -30,7 +30,7 @@ namespace FairbrieftClient.UI
             return result;
         }
 
-        public static List<string> GetEnumerableOfExcept<T>(T[] Skip)
+        public static List<string> GetEnumerableOfExcept<T>(params T[] Skip)
         {
             var result = new List<string>();
 

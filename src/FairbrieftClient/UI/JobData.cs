@@ -1,5 +1,4 @@
 using Alvavex.Wrappers;
-using FairbrieftClient.UI.Properties;
 using FairbrieftClient.Utils;
 using SimpleJSON;
 using System;
@@ -104,7 +103,7 @@ namespace FairbrieftClient.UI
 
             // This opens the working copy, which may be the converted or relocated file, in the
             // shell's default viewer.
-            ViewDocumentCommand = new FairbrieftClient.Utils.RelayCommand(a => { Process.Start(InternalPath); });
+            ViewDocumentCommand = new Alvavex.UI.CommonStyle.ExtensionCmd(a => { Process.Start(InternalPath); });
             Start();
         }
 

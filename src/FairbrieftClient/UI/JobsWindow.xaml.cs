@@ -260,8 +260,8 @@ namespace FairbrieftClient.UI
 
                     foreach (var job in ViewModel.Jobs)
                     {
-                        // NotChecked and Valid jobs count as neither relocated nor warnings.
-                        if (job.AddressStatus != AddressStatus.NotChecked && job.AddressStatus != AddressStatus.Valid)
+                        // None and Valid jobs count as neither relocated nor warnings.
+                        if (job.AddressStatus != AddressStatus.None && job.AddressStatus != AddressStatus.Valid)
                         {
                             if (job.AddressStatus == AddressStatus.Relocated)
                             {

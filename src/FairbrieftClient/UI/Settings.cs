@@ -6,7 +6,7 @@ using System.Reflection;
 using Alvavex.Wrappers;
 using FairbrieftClient.Utils;
 using static Alvavex.Wrappers.FairbrieftPrinterSettings;
-using static FairbrieftClient.UI.News;
+using FairbrieftClient.UI.News;
 
 namespace FairbrieftClient.UI {
     /// <summary>
@@ -402,7 +402,7 @@ namespace FairbrieftClient.UI {
                 /*
                  * What features does the channel currently have ?
                  */
-                if (BaseURL.Contains("backend-test-es.") || BaseURL.Contains("letters-es.example")) {
+                if (BaseURL.Contains("backend-test-es.") || BaseURL.Contains("letter-es.example")) {
                     Features = new FeaturesSpain();
                 }
                 QuickLogger.LogInfo("Using server features: " + Features.GetType().Name);

@@ -64,6 +64,16 @@ namespace FairbrieftClient.UI.GridSettings
             e.Handled = true;
         }
 
+        /// <summary>
+        /// Gives every letter the description typed in the popup, then closes the popup.
+        /// </summary>
+        private void ApplyDescriptionClick(object sender, RoutedEventArgs e)
+        {
+            string Description = DescriptionBox.Text;
+            ExecuteChange(Job => { Job.Description = Description; });
+            CloseHeaderPopup();
+        }
+
         public Action CloseHeaderPopup
         {
             get;

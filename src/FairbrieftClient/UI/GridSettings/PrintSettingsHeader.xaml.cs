@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Threading.Tasks;
 using System.Collections.ObjectModel;
 using Alvavex.Wrappers;
-using Alvavex.Base;
 using static Alvavex.Wrappers.FairbrieftPrinterSettings;
 
 namespace FairbrieftClient.UI.GridSettings

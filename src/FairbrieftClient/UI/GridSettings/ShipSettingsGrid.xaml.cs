@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Media;
 using Alvavex.Wrappers;
-using FairbrieftClient.JobEvents;
 using FairbrieftClient.UI.Localization;
 
 namespace FairbrieftClient.UI.GridSettings

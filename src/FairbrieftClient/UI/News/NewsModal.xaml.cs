@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Diagnostics;
 using System.Windows.Input;
-using static FairbrieftClient.SettingsManager;
+using static FairbrieftClient.UI.SettingsManager;
 
 namespace FairbrieftClient.UI.News
 {

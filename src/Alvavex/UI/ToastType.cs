@@ -1,0 +1,7 @@
+namespace Alvavex.UI
+{
+    public enum ToastType
+    {
+        Success
+    }
+}
