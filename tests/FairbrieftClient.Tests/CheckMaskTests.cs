@@ -103,7 +103,7 @@ namespace FairbrieftClient.Tests
                 + "{CheckMask;forbidden;1cm;2cm;4cm;3cm;Logo;Page:2}"
                 + "{CheckMask;forbidden;5mm;5mm;6mm;6mm;Fold;1}";
 
-            var Shapes = JSON.Parse(PdfToolboxUtils.CheckMaskViolationToShapes(Violations, out var Mandatory, out var Forbidden)).AsArray;
+            var Shapes = ParseShapes(PdfToolboxUtils.CheckMaskViolationToShapes(Violations, out var Mandatory, out var Forbidden));
 
             Assert.Equal(3, Shapes.Count);
             Assert.Equal("Rectangle", Shapes[0]["Type"].Value);
@@ -128,11 +128,20 @@ namespace FairbrieftClient.Tests
                 + "{CheckMask;forbidden;1mm;1mm;2mm;2mm;Page:0}"
                 + "{CheckMask;mandatory;1mm;1mm;2mm;2mm;Last;Page:0}";
 
-            var Shapes = JSON.Parse(PdfToolboxUtils.CheckMaskViolationToShapes(Violations, out var Mandatory, out var Forbidden)).AsArray;
+            var Shapes = ParseShapes(PdfToolboxUtils.CheckMaskViolationToShapes(Violations, out var Mandatory, out var Forbidden));
 
             Assert.Equal(1, Shapes.Count);
             Assert.Empty(Mandatory);
             Assert.Equal(new HashSet<string> { "First" }, Forbidden);
+        }
+
+        /// <summary>
+        /// The shape list goes to the PDF module as written, each shape followed by a comma.
+        /// </summary>
+        private static JSONArray ParseShapes(string Shapes)
+        {
+            Assert.EndsWith("},]", Shapes);
+            return JSON.Parse(Shapes.Replace("},]", "}]")).AsArray;
         }
     }
 }

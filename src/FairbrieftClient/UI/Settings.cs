@@ -374,6 +374,7 @@ namespace FairbrieftClient.UI {
                 ProxyPort = (int)SafeNodeRead(json["ProxyPort".ToLower()], new JSONNumber(ProxyPort));
                 ProxyProtocol = this.SafeEnumNodeRead(json["ProxyProtocol".ToLower()], ProxyProtocol);
                 Threads = (int)SafeNodeRead(json["Threads".ToLower()], new JSONNumber(Threads));
+                ExtendedTraces = (bool)SafeNodeRead(json["ExtendedTraces".ToLower()], new JSONBool(ExtendedTraces));
 
                 /*
                  * Printing
