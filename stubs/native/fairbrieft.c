@@ -182,29 +182,7 @@ static uint32_t OnLetter(Job* J, const char* Operation)
     return 0;
 }
 
-uint32_t AlvavexFairbrieftJobCreate(void** JobHandle)
-{
-    *JobHandle = calloc(1, sizeof(Job));
-    return 0;
-}
-
-uint32_t AlvavexFairbrieftJobFree(void** JobHandle)
-{
-    PropFree(((Job*)*JobHandle)->Props);
-    free(*JobHandle);
-    *JobHandle = NULL;
-    return 0;
-}
-
-uint32_t AlvavexFairbrieftJobSetProperty(void* JobHandle, const uint16_t* Name, const uint16_t* Value, size_t Size)
-{
-    return PropSetW(&((Job*)JobHandle)->Props, Name, Value, Size);
-}
-
-uint32_t AlvavexFairbrieftJobGetProperty(void* JobHandle, const uint16_t* Name, uint16_t* Value, size_t* MaxLength)
-{
-    return PropGetW(((Job*)JobHandle)->Props, Name, Value, MaxLength);
-}
+JOB_EXPORTS(AlvavexFairbrieftJobCreate, AlvavexFairbrieftJobFree, AlvavexFairbrieftJobSetProperty, AlvavexFairbrieftJobGetProperty)
 
 /* At most MaxThreads jobs execute at once (no limit when it is 0 or less). */
 uint32_t AlvavexFairbrieftSetMaxThreads(int32_t Threads)

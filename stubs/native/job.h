@@ -96,3 +96,27 @@ static uint32_t PropGetW(Prop* List, const uint16_t* Name, uint16_t* Value, size
     free(Wide);
     return Result;
 }
+
+/* The create, free, set and get exports each stand-in names for itself; its Job type holds the
+   property list in Props. */
+#define JOB_EXPORTS(Create, Free, SetProperty, GetProperty) \
+uint32_t Create(void** JobHandle) \
+{ \
+    *JobHandle = calloc(1, sizeof(Job)); \
+    return 0; \
+} \
+uint32_t Free(void** JobHandle) \
+{ \
+    PropFree(((Job*)*JobHandle)->Props); \
+    free(*JobHandle); \
+    *JobHandle = NULL; \
+    return 0; \
+} \
+uint32_t SetProperty(void* JobHandle, const uint16_t* Name, const uint16_t* Value, size_t Size) \
+{ \
+    return PropSetW(&((Job*)JobHandle)->Props, Name, Value, Size); \
+} \
+uint32_t GetProperty(void* JobHandle, const uint16_t* Name, uint16_t* Value, size_t* MaxLength) \
+{ \
+    return PropGetW(((Job*)JobHandle)->Props, Name, Value, MaxLength); \
+}

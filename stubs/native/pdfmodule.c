@@ -7,29 +7,7 @@
 
 typedef struct { Prop* Props; const char* Error; } Job;
 
-uint32_t AlvavexPdfModuleJobCreate(void** JobHandle)
-{
-    *JobHandle = calloc(1, sizeof(Job));
-    return 0;
-}
-
-uint32_t AlvavexPdfModuleJobFree(void** JobHandle)
-{
-    PropFree(((Job*)*JobHandle)->Props);
-    free(*JobHandle);
-    *JobHandle = NULL;
-    return 0;
-}
-
-uint32_t AlvavexPdfModuleJobSetPropertyW(void* JobHandle, const uint16_t* Name, const uint16_t* Value, size_t Size)
-{
-    return PropSetW(&((Job*)JobHandle)->Props, Name, Value, Size);
-}
-
-uint32_t AlvavexPdfModuleJobGetPropertyW(void* JobHandle, const uint16_t* Name, uint16_t* Value, size_t* MaxLength)
-{
-    return PropGetW(((Job*)JobHandle)->Props, Name, Value, MaxLength);
-}
+JOB_EXPORTS(AlvavexPdfModuleJobCreate, AlvavexPdfModuleJobFree, AlvavexPdfModuleJobSetPropertyW, AlvavexPdfModuleJobGetPropertyW)
 
 uint32_t AlvavexPdfModuleJobExecute(void* JobHandle)
 {

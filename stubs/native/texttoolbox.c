@@ -28,29 +28,7 @@ static int IsAddress(const char* Text)
     }
 }
 
-uint32_t AlvavexTextToolboxJobCreate(void** JobHandle)
-{
-    *JobHandle = calloc(1, sizeof(Job));
-    return 0;
-}
-
-uint32_t AlvavexTextToolboxJobFree(void** JobHandle)
-{
-    PropFree(((Job*)*JobHandle)->Props);
-    free(*JobHandle);
-    *JobHandle = NULL;
-    return 0;
-}
-
-uint32_t AlvavexTextToolboxJobSetProperty(void* JobHandle, const uint16_t* Name, const uint16_t* Value, size_t Size)
-{
-    return PropSetW(&((Job*)JobHandle)->Props, Name, Value, Size);
-}
-
-uint32_t AlvavexTextToolboxJobGetProperty(void* JobHandle, const uint16_t* Name, uint16_t* Value, size_t* MaxLength)
-{
-    return PropGetW(((Job*)JobHandle)->Props, Name, Value, MaxLength);
-}
+JOB_EXPORTS(AlvavexTextToolboxJobCreate, AlvavexTextToolboxJobFree, AlvavexTextToolboxJobSetProperty, AlvavexTextToolboxJobGetProperty)
 
 uint32_t AlvavexTextToolboxJobExecute(void* JobHandle)
 {
