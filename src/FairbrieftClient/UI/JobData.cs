@@ -385,6 +385,19 @@ namespace FairbrieftClient.UI
             }
         }
 
+        public bool Error
+        {
+            get { return SimpleStatus == SimpleStatus.Error; }
+        }
+
+        /// <summary>
+        /// One image per SimpleStatus member, named after it, for example Resources/warning.png.
+        /// </summary>
+        public Uri StateImage
+        {
+            get { return new Uri($"Resources/{SimpleStatus.ToString().ToLower()}.png", UriKind.Relative); }
+        }
+
         /// <summary>
         /// The state description comes first and the address status second; null means neither has
         /// any text to show.
@@ -652,7 +665,7 @@ namespace FairbrieftClient.UI
                 if (InternalAddressStatus != value)
                 {
                     InternalAddressStatus = value;
-                    PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(AddressStatus)));
+                    NotifySubscribers();
                 }
             }
         }

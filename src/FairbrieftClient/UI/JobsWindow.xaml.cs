@@ -41,6 +41,10 @@ namespace FairbrieftClient.UI
             ViewModel = (JobsWindowViewModel)DataContext;
             // Lets the view model open the proxy page without holding a reference to this window.
             ViewModel.GoToProxySettings = GoToProxySettings;
+            // A remembered account is logged in at start, as if Login had been pressed.
+            Settings Stored = SettingsManager.Instance.Settings;
+            if (Stored.Remember && !String.IsNullOrWhiteSpace(Stored.Username) && !String.IsNullOrWhiteSpace(Stored.Password))
+                _ = ViewModel.CheckLogin();
 
             SolidColorBrush brush;
 
