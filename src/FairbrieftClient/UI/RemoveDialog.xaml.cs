@@ -16,7 +16,7 @@ namespace FairbrieftClient.UI
     public RemoveDialog(bool Multiple = false)
     {
       InitializeComponent();
-      // Without Multiple the message text keeps whatever the XAML gives it, which is empty here.
+      // Without Multiple the message text keeps the single-letter text the XAML gives it.
       if (Multiple)
       {
         MessageText.Text = Localization.Manager.Instance.GetLocalizedString("RemoveDialogMsgN");

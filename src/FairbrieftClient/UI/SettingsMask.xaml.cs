@@ -3,6 +3,7 @@ using Alvavex.Wrappers;
 using FairbrieftClient.Utils;
 using System;
 using System.Collections.ObjectModel;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
@@ -17,7 +18,7 @@ namespace FairbrieftClient.UI
   /// <summary>
   /// Logica di interazione per SettingsMask.xaml
   /// </summary>
-  public partial class SettingsMask : UserControl
+  public partial class SettingsMask : UserControl, INotifyPropertyChanged
   {
     private SettingsManager Manager = SettingsManager.Instance;
     private Regex OnlyNumbers = new Regex("[^0-9]+"); //regex that matches disallowed text
@@ -48,6 +49,8 @@ namespace FairbrieftClient.UI
     public ReceiptNotification ReceiptNotification { get; set; }
     public int DeliveryAttempts { get; set; }
 
+    public event PropertyChangedEventHandler PropertyChanged;
+
     public void LoadFromSettings()
     {
       Userdata.IsEnabled = true;
@@ -63,6 +66,8 @@ namespace FairbrieftClient.UI
       Priority = Manager.Settings.Priority;
       ReceiptNotification = Manager.Settings.ReceiptNotification;
       DeliveryAttempts = Manager.Settings.DeliveryAttempts;
+      // The printing page's grids read these plain properties again each time the panel opens.
+      PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(null));
 
       #endregion
 
