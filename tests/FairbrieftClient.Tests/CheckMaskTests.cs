@@ -135,13 +135,28 @@ namespace FairbrieftClient.Tests
             Assert.Equal(new HashSet<string> { "First" }, Forbidden);
         }
 
+        [Fact]
+        public void ViolationSizesKeepTheDecimalPointInAnyCulture()
+        {
+            var Culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try {
+                var Shapes = ParseShapes(PdfToolboxUtils.CheckMaskViolationToShapes("{CheckMask;forbidden;10.5mm;20mm;30mm;20.25mm;Logo;Page:0}", out _, out _));
+
+                Assert.Equal("19.5mm", Shapes[0]["Width"].Value);
+                Assert.Equal("0.25mm", Shapes[0]["Height"].Value);
+            } finally {
+                System.Globalization.CultureInfo.CurrentCulture = Culture;
+            }
+        }
+
         /// <summary>
-        /// The shape list goes to the PDF module as written, each shape followed by a comma.
+        /// The shape list goes to the PDF module as written, a JSON array with no trailing comma.
         /// </summary>
         private static JSONArray ParseShapes(string Shapes)
         {
-            Assert.EndsWith("},]", Shapes);
-            return JSON.Parse(Shapes.Replace("},]", "}]")).AsArray;
+            Assert.EndsWith("}]", Shapes);
+            return JSON.Parse(Shapes).AsArray;
         }
     }
 }

@@ -57,5 +57,13 @@ namespace FairbrieftClient.Tests
             Assert.Equal("", Bearer);
             Assert.Equal(4, ErrorCode);
         }
+
+        [Fact]
+        public void ProxyWithoutUserNameLogsIn()
+        {
+            bool Valid = CheckLogin(new Settings { Username = "alice", Password = "secret", ProxyHost = "localhost", ProxyUserName = null }, out _, out _, out _);
+
+            Assert.True(Valid);
+        }
     }
 }

@@ -27,7 +27,15 @@ namespace Alvavex.Wrappers
 
         ~FairbrieftJob()
         {
-            Dispose();
+            // An exception on the finalizer thread would end the process, so a failed free is
+            // ignored here.
+            try
+            {
+                Dispose();
+            }
+            catch (Exception)
+            {
+            }
         }
 
         public void Dispose()

@@ -7,7 +7,8 @@ namespace Alvavex.Wrappers
     {
         /// <summary>
         /// Signs in by running a login FairbrieftJob. Returns true only when the job succeeds and
-        /// hands back a non-empty bearer. Any exception inside makes it return false.
+        /// hands back a non-empty bearer. Any exception inside is logged and makes it return false
+        /// with ErrorCode Unknown.
         /// </summary>
         public static bool CanLogin(string Username, string Password, out string Bearer, out int ErrorCode, out bool IsTestAccount, string BaseURL, ProxyType ProxyProtocol, string ProxyHost, int ProxyPort, string ProxyUserName, string ProxyPassword, string TraceFilename)
         {
@@ -27,7 +28,7 @@ namespace Alvavex.Wrappers
                     {
                         // Only the first three characters of the proxy user name are logged;
                         // "administrator" is logged as "adm***".
-                        QuickLogger.LogInfo(string.Format("Login using proxy ({0}) {1}@{2}:{3}", ProxyProtocol, ProxyUserName.Length > 3 ? ProxyUserName.Substring(0, 3) + "***" : ProxyUserName, ProxyHost, ProxyPort));
+                        QuickLogger.LogInfo(string.Format("Login using proxy ({0}) {1}@{2}:{3}", ProxyProtocol, ProxyUserName != null && ProxyUserName.Length > 3 ? ProxyUserName.Substring(0, 3) + "***" : ProxyUserName, ProxyHost, ProxyPort));
                         job.SetProperty(FairbrieftProperties.ProxyType, ProxyProtocol.ToString());
                         job.SetProperty(FairbrieftProperties.ProxyHost, ProxyHost);
                         // A port of zero or less is not passed to the job.
@@ -62,8 +63,11 @@ namespace Alvavex.Wrappers
                     return Bearer != "";
                 }
             }
-            catch
-            { }
+            catch (Exception e)
+            {
+                QuickLogger.LogError("Login error: " + e);
+                ErrorCode = (int)Wrappers.ErrorCode.Unknown;
+            }
             return false;
         }
     }

@@ -44,10 +44,9 @@ namespace Alvavex.Wrappers
             if (disposed_) {
                 return;
             }
-            if (explicitCall) {
-                if (lib_.freeJob(ref handle_) != 0) {
-                    throw new JobException("Cannot free job", 100);
-                }
+            // The finalizer frees the native job as well, but only an explicit call throws.
+            if (handle_ != IntPtr.Zero && lib_.freeJob(ref handle_) != 0 && explicitCall) {
+                throw new JobException("Cannot free job", 100);
             }
 
             handle_ = IntPtr.Zero;
@@ -56,7 +55,7 @@ namespace Alvavex.Wrappers
         }
 
         public void Execute() {
-            var status = lib_.execute(handle_);
+            var status = lib_.execute(getHandle());
             if (status > 0) {
                 var x = getErrorText();
                 throw new JobException(x, status);
@@ -65,7 +64,7 @@ namespace Alvavex.Wrappers
 
         public uint ExecuteNoThrow()
         {
-            return lib_.execute(handle_);
+            return lib_.execute(getHandle());
         }
 
         public uint GetVersion()
@@ -74,11 +73,11 @@ namespace Alvavex.Wrappers
         }
 
         public string getErrorText() {
-            return lib_.getErrorText(handle_);
+            return lib_.getErrorText(getHandle());
         }
 
         public void SetProperty(string key, string value) {
-            var res = lib_.setProperty(handle_, key, value);
+            var res = lib_.setProperty(getHandle(), key, value);
             if (res > 0) {
                 var x = getErrorText();
                 throw new JobException(x, res);
@@ -97,7 +96,7 @@ namespace Alvavex.Wrappers
 
         public string GetProperty(string key) {
             string value = "";
-            var res = lib_.getProperty(handle_, key, out value);
+            var res = lib_.getProperty(getHandle(), key, out value);
             if (res > 0) {
                 var x = getErrorText();
                 throw new JobException(x, res);

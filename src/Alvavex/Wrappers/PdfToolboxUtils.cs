@@ -95,8 +95,8 @@ namespace Alvavex.Wrappers
                               ""Type"":""Rectangle"",
                               ""Position"":""{x};{y}"",
                               ""Color"":""{(type == "mandatory" ? "green" : "red")}"",
-                              ""Width"":""{actualWidth}{unit}"",
-                              ""Height"":""{actualHeight}{unit}"",
+                              ""Width"":""{actualWidth.ToString(CultureInfo.InvariantCulture)}{unit}"",
+                              ""Height"":""{actualHeight.ToString(CultureInfo.InvariantCulture)}{unit}"",
                               ""BorderThickness"":""1pt"",
                               ""PageSelection"":""{pageSelection}""
                            }},";
@@ -112,7 +112,8 @@ namespace Alvavex.Wrappers
                 }
             }
 
-            Shapes += "]";
+            // Each entry ends with a comma, so the last one is dropped to keep the array valid JSON.
+            Shapes = Shapes.TrimEnd(',') + "]";
 
             return Shapes;
         }
