@@ -430,14 +430,14 @@ namespace FairbrieftClient
 			{
 				// Arguments that themselves contain '|' cannot be told apart after joining.
 				String Args = String.Join("|", e.Args);
-				ArgsPtr = Marshal.StringToHGlobalAnsi(Args);
-				// cbData adds one for the terminating null that StringToHGlobalAnsi appends, e.g.
-				// "a.pdf|b.pdf" is 11 characters and gives 12.
+				ArgsPtr = Marshal.StringToHGlobalUni(Args);
+				// cbData counts two bytes per character and the terminating null that
+				// StringToHGlobalUni appends, e.g. "a.pdf|b.pdf" is 11 characters and gives 24.
 				CopyDataPtr = User32Utils.StructAlloc(new User32Utils.COPYDATASTRUCT()
 				{
 					dwData = new IntPtr(3408460623650551L),
 					lpData = ArgsPtr,
-					cbData = Args.Length + 1
+					cbData = (Args.Length + 1) * 2
 				});
 
 				IntPtr hWnd = IntPtr.Zero;
@@ -447,7 +447,7 @@ namespace FairbrieftClient
 				// The query is deferred, so every pass of the loop below calls GetProcesses again
 				// and sees processes that started in the meantime.
 				IEnumerable<Process> Instance = from p in Process.GetProcesses()
-								  where p.ProcessName == thisProcessName && p.Id != AppDomain.CurrentDomain.Id
+								  where p.ProcessName == thisProcessName && p.Id != Process.GetCurrentProcess().Id
 								  select p;
 
 				// Runs 50 times at 200 ms each, 10 seconds at most.

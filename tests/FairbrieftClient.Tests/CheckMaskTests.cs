@@ -94,6 +94,8 @@ namespace FairbrieftClient.Tests
             Assert.Equal(Rectangle.FromLTRB(25, 25, 50, 50), Inches.GetRect(CheckMaskRuleDistanceUnit.Millimeters));
             // 56.693 and 283.465 are truncated.
             Assert.Equal(Rectangle.FromLTRB(56, 56, 283, 283), Millimeters.GetRect(CheckMaskRuleDistanceUnit.Points));
+            // 300 mm is 11.81 in, truncated to 11.
+            Assert.Equal(Rectangle.FromLTRB(0, 0, 11, 11), CheckMaskRule.Parse("{{All;Allowed;0mm;0mm;300mm;300mm;D}};").GetRect(CheckMaskRuleDistanceUnit.Inches));
         }
 
         [Fact]

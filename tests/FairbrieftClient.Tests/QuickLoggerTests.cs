@@ -49,5 +49,18 @@ namespace FairbrieftClient.Tests
             Assert.StartsWith(Kept, Grown);
             Assert.EndsWith("[INFO] after " + Marker + Environment.NewLine, Grown);
         }
+
+        [Fact]
+        public void LoggingGoesOnWhenTheTrimFails()
+        {
+            var Marker = Guid.NewGuid().ToString("N");
+
+            // The log was deleted while the client runs, so the trim cannot open it.
+            File.Delete(LogFile.FullPath);
+            QuickLogger.TrimLogFile(1000);
+            QuickLogger.LogInfo("after " + Marker);
+
+            Assert.EndsWith("[INFO] after " + Marker + Environment.NewLine, LogFile.Read());
+        }
     }
 }

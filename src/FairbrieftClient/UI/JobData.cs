@@ -278,16 +278,16 @@ namespace FairbrieftClient.UI
         }
 
         /// <summary>
-        /// Any change to the attachments invalidates earlier results. The state is reset so
-        /// CheckFileCheckMask accepts it, an uploaded but unsent job is removed, and the letter is
-        /// checked and uploaded again.
+        /// Any change to the attachments invalidates earlier results. An uploaded but unsent job is
+        /// removed, the state is reset so CheckFileCheckMask accepts it, and the letter is checked
+        /// and uploaded again.
         /// </summary>
         private void EndAttachmentsCollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
             TasksList.Add(Task.Run(() => {
+                RemoveUnsentJob();
                 State = JobState.AwaitingMaskCheck;
                 GetPageCount();
-                RemoveUnsentJob();
                 CheckFileCheckMask();
             }, CancelTokenSrc.Token));
         }
@@ -721,7 +721,9 @@ namespace FairbrieftClient.UI
                         if (OldPageCount != PageCount)
                         {
                             // Trigger mask checkup again because page count differs, so adjust-to-page rules
-                            // will evaluate differently as well (e.g. "External has no even/uneven pages")
+                            // will evaluate differently as well (e.g. "External has no even/uneven pages").
+                            // The letter is uploaded again, so an uploaded but unsent job is removed first.
+                            RemoveUnsentJob();
                             State = JobState.AwaitingMaskCheck;
                             CheckFileCheckMask();
                         }
@@ -1104,9 +1106,9 @@ namespace FairbrieftClient.UI
                                         // The first Execute blanks the recognized address areas
                                         // and creates text fields at the mask positions, writing
                                         // output1. The second reuses the same job with its earlier
-                                        // properties still set and only swaps the output file and
-                                        // the form editor step to flattening filled fields,
-                                        // writing output2.
+                                        // properties still set, reads output1 and swaps the output
+                                        // file and the form editor step to flattening filled
+                                        // fields, writing output2.
                                         using (var AutoPosJob = new PdfModuleJob())
                                         {
                                             AutoPosJob.SetProperty(AlvavexProperty.LicenseCompany, SettingsManager.LicenseCompany);
@@ -1118,6 +1120,7 @@ namespace FairbrieftClient.UI
                                             AutoPosJob.SetProperty(AlvavexProperty.FormEditor, _FODesc.ToString());
                                             AutoPosJob.Execute();
 
+                                            AutoPosJob.SetProperty(AlvavexProperty.InputFilename, scrubOutput);
                                             AutoPosJob.SetProperty(AlvavexProperty.OutputFilename, reloOutput);
                                             AutoPosJob.SetProperty(AlvavexProperty.FormEditor, $"{{\"Flatten\":{{\"OnlyFilled\":true}}}}");
                                             AutoPosJob.Execute();

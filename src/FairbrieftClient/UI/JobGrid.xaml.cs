@@ -307,11 +307,13 @@ namespace FairbrieftClient.UI
             // Only file drops are handled; any other drag data is ignored.
             if (e.Data.GetDataPresent(DataFormats.FileDrop))
             {
-                // The loop runs on a worker thread. Each AddJob then queues on
-                // ProcessingSemaphore, so files are added one after another.
+                // The drag data is read here, on the UI thread, while the drop is handled. The loop
+                // runs on a worker thread. Each AddJob then queues on ProcessingSemaphore, so files
+                // are added one after another.
+                var Files = (string[])e.Data.GetData(DataFormats.FileDrop);
                 Task.Run(() =>
                 {
-                    foreach (string FilePath in (string[])e.Data.GetData(DataFormats.FileDrop))
+                    foreach (string FilePath in Files)
                     {
                         AddJob(FilePath, false, SettingsManager.Instance.Settings.Duplex);
                     }
@@ -378,7 +380,7 @@ namespace FairbrieftClient.UI
                 try
                 {
                     // Emulate default behavior but with prompt
-                    if (e.Key == Key.Delete && Grid.SelectedIndex != -1 && !((DataGridRow) Grid.ItemContainerGenerator.ContainerFromIndex(Grid.SelectedIndex)).IsEditing)
+                    if (e.Key == Key.Delete && Grid.SelectedIndex != -1 && (Grid.ItemContainerGenerator.ContainerFromIndex(Grid.SelectedIndex) as DataGridRow)?.IsEditing != true)
                     {
                         // Marking the key handled stops the DataGrid's own delete, which would
                         // remove rows without asking.

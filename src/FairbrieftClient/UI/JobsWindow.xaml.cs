@@ -75,9 +75,11 @@ namespace FairbrieftClient.UI
             if (e.Data.GetDataPresent(System.Windows.DataFormats.FileDrop))
             {
                 // Jobs are added off the UI thread so that large drops do not freeze the window.
+                // The drag data can be read only here, on the UI thread, while the drop is handled.
+                var Files = (string[])e.Data.GetData(System.Windows.DataFormats.FileDrop);
                 Task.Run(() =>
                 {
-                    foreach (var file in (string[])e.Data.GetData(System.Windows.DataFormats.FileDrop))
+                    foreach (var file in Files)
                     {
                         JobDataGrid.AddJob(file, false, SettingsManager.Instance.Settings.Duplex);
                     }
@@ -285,7 +287,7 @@ namespace FairbrieftClient.UI
                     {
                         Application.Current.Dispatcher.Invoke(() =>
                         {
-                            CustomMessageBox Box = new CustomMessageBox(this, Localization.Manager.Instance.GetLocalizedString("GlobalApplicationName"), Localization.Manager.Instance.GetLocalizedString($"AddressStatusRelocatedJob{ (Warnings > 0 ? "s" : "") }"), AlvavexMessageBoxIcon.Warning, AlvavexMessageBoxButtons.TwoButtons);
+                            CustomMessageBox Box = new CustomMessageBox(this, Localization.Manager.Instance.GetLocalizedString("GlobalApplicationName"), Localization.Manager.Instance.GetLocalizedString($"AddressStatusRelocatedJob{ (Relocated > 1 ? "s" : "") }"), AlvavexMessageBoxIcon.Warning, AlvavexMessageBoxButtons.TwoButtons);
                             Box.SetPositiveNegativeButtonFromResource("AddressStatusInvalidJobContinue", "AddressStatusInvalidJobStop");
                             Box.ShowDialog();
 
@@ -297,7 +299,7 @@ namespace FairbrieftClient.UI
                     {
                         Application.Current.Dispatcher.Invoke(() =>
                         {
-                            CustomMessageBox Box = new CustomMessageBox(this, Localization.Manager.Instance.GetLocalizedString("GlobalApplicationName"), Localization.Manager.Instance.GetLocalizedString($"AddressStatusInvalidJob{ (Warnings > 0 ? "s" : "") }"), AlvavexMessageBoxIcon.Warning, AlvavexMessageBoxButtons.TwoButtons);
+                            CustomMessageBox Box = new CustomMessageBox(this, Localization.Manager.Instance.GetLocalizedString("GlobalApplicationName"), Localization.Manager.Instance.GetLocalizedString($"AddressStatusInvalidJob{ (Warnings > 1 ? "s" : "") }"), AlvavexMessageBoxIcon.Warning, AlvavexMessageBoxButtons.TwoButtons);
                             Box.SetPositiveNegativeButtonFromResource("AddressStatusInvalidJobContinue", "AddressStatusInvalidJobStop");
                             Box.ShowDialog();
 
@@ -449,6 +451,8 @@ namespace FairbrieftClient.UI
             catch (Exception e)
             {
                 QuickLogger.LogError("Exception during CommitAndSend: " + e.ToString());
+                // The finally block still runs, but the success toast below is skipped.
+                return;
             }
             finally
             {
@@ -655,7 +659,7 @@ namespace FairbrieftClient.UI
                         if (copyData.dwData == new IntPtr(3408460623650551L))
                         {
                             // Then I'm getting the data and casting it in a string
-                            string args = Marshal.PtrToStringAnsi(copyData.lpData);
+                            string args = Marshal.PtrToStringUni(copyData.lpData);
 
                             List<string> Files = new List<string>();
                             bool DeleteAfterUsage = false;

@@ -28,7 +28,7 @@ namespace FairbrieftClient.UI
       LogFile = "fairBrieftClient.log";
       Active = true;
       string LogFullPath = Path.Combine(LogPath, LogFile);
-      // A failure here leaves Writer null, so later log calls throw from inside RawLog.
+      // A failure here leaves Writer null and turns logging off, so later log calls return at once.
       try
       {
         if (File.Exists(LogFullPath))
@@ -42,6 +42,7 @@ namespace FairbrieftClient.UI
       catch (Exception Ex)
       {
         Console.WriteLine("[QuickLogger] " + Ex);
+        Active = false;
       }
     }
 
@@ -117,26 +118,26 @@ namespace FairbrieftClient.UI
               fs.Write(data, 0, Size);
             }
           }
-          // If anything above throws, this line is skipped and Writer stays closed until the next
-          // trim.
+          // If anything above throws, the catch below reopens the writer instead.
           Writer = File.AppendText(LogPath + "\\" + LogFile);
         }
         catch (Exception Ex)
         {
           Console.WriteLine("[QuickLogger] " + Ex);
+          Writer = File.AppendText(LogPath + "\\" + LogFile);
         }
       }
     }
 
     /// <summary>
-    /// Permanently disables logging; calling it twice throws, since Writer is then null.
+    /// Permanently disables logging; calling it again does nothing more.
     /// </summary>
     public static void Stop()
     {
       lock (Mutex)
       {
         Active = false;
-        Writer.Close();
+        Writer?.Close();
         Writer = null;
       }
     }

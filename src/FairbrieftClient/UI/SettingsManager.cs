@@ -64,8 +64,8 @@ namespace FairbrieftClient.UI {
         /// <summary>
         /// The template is read first. The user's file wins when it exists. Without one, the
         /// template serves both as the settings and as the source of locks. With neither, the
-        /// declared defaults apply. On error, Settings keeps its earlier value, which is null on
-        /// the first load.
+        /// declared defaults apply. On error, Settings keeps its earlier value, and on the first
+        /// load, which has none, the declared defaults apply.
         /// </summary>
         private void Load() {
             try {
@@ -85,6 +85,9 @@ namespace FairbrieftClient.UI {
                 }
             } catch (Exception e) {
                 QuickLogger.LogError($"[SettingsManager] {e}");
+                if (Settings == null) {
+                    Settings = new Settings();
+                }
             }
         }
 

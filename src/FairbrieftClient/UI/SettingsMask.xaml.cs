@@ -273,9 +273,8 @@ namespace FairbrieftClient.UI
 
         Manager.Settings.ProxyProtocol = (ProxyType)ComboBoxProxyType.SelectedItem;
         Manager.Settings.ProxyHost = TextBoxHost.Text;
-        // An empty port defaults to 8080. Input is limited to digits, but a long digit string
-        // still makes Parse overflow.
-        Manager.Settings.ProxyPort = String.IsNullOrWhiteSpace(TextBoxPort.Text) ? 8080 : Int32.Parse(TextBoxPort.Text);
+        // An empty port, or a digit string too long for a number, defaults to 8080.
+        Manager.Settings.ProxyPort = Int32.TryParse(TextBoxPort.Text, out int Port) ? Port : 8080;
         Manager.Settings.ProxyUserName = TextBoxProxyUser.Text;
         Manager.Settings.ProxyPassword = TextBoxProxyPassword.SecuredPassword.Password;
 

@@ -296,19 +296,19 @@ namespace FairbrieftClient.Utils
                         rectMM.Right / 10,
                         rectMM.Bottom / 10);
                 case CheckMaskRuleDistanceUnit.Inches:
-                    // For example, 76 mm * 0.04 = 3.04, which truncates to 3 in.
+                    // For example, 300 mm / 25.4 = 11.81, which truncates to 11 in.
                     return Rectangle.FromLTRB(
-                        (int)(rectMM.Left * 0.04),
-                        (int)(rectMM.Top * 0.04),
-                        (int)(rectMM.Right * 0.04),
-                        (int)(rectMM.Bottom * 0.04)
+                        (int)(rectMM.Left / 25.4),
+                        (int)(rectMM.Top / 25.4),
+                        (int)(rectMM.Right / 25.4),
+                        (int)(rectMM.Bottom / 25.4)
                         );
                 case CheckMaskRuleDistanceUnit.Feets:
                     return Rectangle.FromLTRB(
-                        (int)(rectMM.Left * 0.0033),
-                        (int)(rectMM.Top * 0.0033),
-                        (int)(rectMM.Right * 0.0033),
-                        (int)(rectMM.Bottom * 0.0033)
+                        (int)(rectMM.Left / 304.8),
+                        (int)(rectMM.Top / 304.8),
+                        (int)(rectMM.Right / 304.8),
+                        (int)(rectMM.Bottom / 304.8)
                         );
                 case CheckMaskRuleDistanceUnit.Points:
                     // For example, 10 mm * 2.83465 = 28.3, which truncates to 28 pt.

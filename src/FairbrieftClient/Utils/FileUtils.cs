@@ -24,12 +24,12 @@ namespace FairbrieftClient.Utils
                     // CreateSubKey ensures the key exists so that OpenSubKey below does not return
                     // null. A new GUID name per call keeps multiple scheduled deletions from
                     // overwriting each other.
-                    Microsoft.Win32.Registry.CurrentUser.CreateSubKey(RunOnceKey);
+                    Microsoft.Win32.Registry.CurrentUser.CreateSubKey(RunOnceKey).Dispose();
 
                     // The path is quoted so that spaces survive. /F also removes read-only files,
                     // and /Q suppresses the prompt.
-                    Microsoft.Win32.Registry.CurrentUser.OpenSubKey(RunOnceKey, true)
-                        .SetValue(g.ToString(), @"cmd.exe /C ""del /F /Q """ + TmpFile + @"""""", Microsoft.Win32.RegistryValueKind.String);
+                    using (var Key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(RunOnceKey, true))
+                        Key.SetValue(g.ToString(), @"cmd.exe /C ""del /F /Q """ + TmpFile + @"""""", Microsoft.Win32.RegistryValueKind.String);
                 }
                 catch (Exception ex)
                 {
@@ -47,12 +47,12 @@ namespace FairbrieftClient.Utils
                     // We will plannify physical folder deletion at next boot
                     // Will delete folder itself + all documents in it
                     Guid g = Guid.NewGuid();
-                    Microsoft.Win32.Registry.CurrentUser.CreateSubKey(RunOnceKey);
+                    Microsoft.Win32.Registry.CurrentUser.CreateSubKey(RunOnceKey).Dispose();
 
                     // /S removes the folder with all of its contents, and /Q suppresses the
                     // confirmation.
-                    Microsoft.Win32.Registry.CurrentUser.OpenSubKey(RunOnceKey, true)
-                        .SetValue(g.ToString(), @"cmd.exe /C ""rmdir /S /Q """ + TmpFolder + @"""""", Microsoft.Win32.RegistryValueKind.String);
+                    using (var Key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(RunOnceKey, true))
+                        Key.SetValue(g.ToString(), @"cmd.exe /C ""rmdir /S /Q """ + TmpFolder + @"""""", Microsoft.Win32.RegistryValueKind.String);
                 }
                 catch (Exception ex)
                 {
