@@ -444,10 +444,11 @@ namespace FairbrieftClient
 
 				// FriendlyName "FairbrieftClient.exe" becomes "FairbrieftClient".
 				String thisProcessName = AppDomain.CurrentDomain.FriendlyName.Split('.')[0];
+				int thisProcessId = Process.GetCurrentProcess().Id;
 				// The query is deferred, so every pass of the loop below calls GetProcesses again
 				// and sees processes that started in the meantime.
 				IEnumerable<Process> Instance = from p in Process.GetProcesses()
-								  where p.ProcessName == thisProcessName && p.Id != Process.GetCurrentProcess().Id
+								  where p.ProcessName == thisProcessName && p.Id != thisProcessId
 								  select p;
 
 				// Runs 50 times at 200 ms each, 10 seconds at most.
