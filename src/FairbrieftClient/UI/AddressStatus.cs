@@ -1,10 +1,4 @@
-using System.Collections.Concurrent;
-using System.Windows;
-using System.Windows.Controls;
-using MahApps.Metro.Controls;
-using MahApps.Metro.Controls.Dialogs;
 using System.ComponentModel;
-using FairbrieftClient.Utils;
 
 namespace FairbrieftClient.UI
 {

@@ -9,7 +9,7 @@ using Alvavex.Wrappers;
 namespace FairbrieftClient.UI.GridSettings
 {
     /// <summary>
-    /// Interaction logic for DuplexSettingsTitle.xaml
+    /// Interaction logic for DuplexSettingsTile.xaml
     /// </summary>
     public partial class DuplexSettingsTile
     {

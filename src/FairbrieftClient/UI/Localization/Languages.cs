@@ -1,6 +1,3 @@
-using System.Collections.Concurrent;
-
-
 namespace FairbrieftClient.UI.Localization
 {
     /// <summary>

@@ -1,6 +1,3 @@
-using System.Windows;
-using MahApps.Metro.Controls.Dialogs;
-
 namespace FairbrieftClient.UI.News
 {
     /// <summary>
