@@ -41,13 +41,13 @@ namespace FairbrieftClient
 
 				// Set global concurrent connections limit
 				int MaxThreads = Math.Max(Environment.ProcessorCount, SettingsManager.Instance.Settings.Threads);
+				int MaxWorkerThreads;
 				int MaxIOC;
-				int MaxEvents;
-				ThreadPool.GetMaxThreads(out MaxIOC, out MaxEvents);
+				ThreadPool.GetMaxThreads(out MaxWorkerThreads, out MaxIOC);
 				// Math.Max keeps the first limit at or above the processor count, because
 				// SetMaxThreads returns false for lower values; the second limit is passed back as
 				// read.
-				bool Result = ThreadPool.SetMaxThreads(MaxThreads, MaxEvents);
+				bool Result = ThreadPool.SetMaxThreads(MaxThreads, MaxIOC);
 				QuickLogger.LogInfo(String.Format("Setting limit in ThreadPool to {0} ({1})", MaxThreads, Result));
 				// Set maximum library consurrency
 				FairbrieftLibrary.Instance.SetMaxThreads(SettingsManager.Instance.Settings.Threads);
@@ -447,7 +447,7 @@ namespace FairbrieftClient
 				int thisProcessId = Process.GetCurrentProcess().Id;
 				// The query is deferred, so every pass of the loop below calls GetProcesses again
 				// and sees processes that started in the meantime.
-				IEnumerable<Process> Instance = from p in Process.GetProcesses()
+				IEnumerable<Process> OtherInstances = from p in Process.GetProcesses()
 								  where p.ProcessName == thisProcessName && p.Id != thisProcessId
 								  select p;
 
@@ -455,7 +455,7 @@ namespace FairbrieftClient
 				for (int i = 0; i++ < 50; /* 10 seconds */ )
 				{
 					Thread.Sleep(200); // Let another process to catchup our mutex check
-					foreach (Process p in Instance)
+					foreach (Process p in OtherInstances)
 					{
 						try
 						{

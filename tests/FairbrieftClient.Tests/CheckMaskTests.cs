@@ -14,7 +14,7 @@ namespace FairbrieftClient.Tests
         // The job: the mask of the settings becomes rules, the address rule is looked up by its
         // names and its rectangle taken in mm with the 5 mm margin, as JobData.CheckAddresses does.
         [Fact]
-        public void SettingsMaskGivesAddressRectangleWithMargin()
+        public void SettingsCheckMaskGivesAddressRectangleWithMargin()
         {
             var Settings = new Settings { CheckMask = "{{1;Mandatory;20mm;40mm;105mm;85mm;Recipient}};{{All;Forbidden;0cm;0cm;2cm;2cm;Border}};" };
 

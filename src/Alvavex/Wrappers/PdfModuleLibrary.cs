@@ -64,7 +64,7 @@ namespace Alvavex.Wrappers
         private delegate uint freeJobDel(ref IntPtr ptr);
 
         [UnmanagedFunctionPointer(CallingConvention.StdCall)]
-        private delegate uint setGetVersionDel();
+        private delegate uint getVersionDel();
 
         [UnmanagedFunctionPointer(CallingConvention.StdCall)]
         private delegate uint getErrorTextDel(IntPtr ptr, byte[] value, UIntPtr maxLength);
@@ -188,10 +188,10 @@ namespace Alvavex.Wrappers
 
         public uint getVersion()
         {
-            var funct = (setGetVersionDel)Marshal.GetDelegateForFunctionPointer(
+            var funct = (getVersionDel)Marshal.GetDelegateForFunctionPointer(
                                                                 functionGetVersion_,
-                                                                typeof(setGetVersionDel));
-            setGetVersionDel handler = funct;
+                                                                typeof(getVersionDel));
+            getVersionDel handler = funct;
             return handler();
         }
 

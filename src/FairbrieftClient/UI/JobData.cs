@@ -904,18 +904,18 @@ namespace FairbrieftClient.UI
                     RegionNode.AsArray[0].AsObject["Regions"].AsArray[0].IsObject && RegionNode.AsArray[0].AsObject["Regions"].AsArray[1].IsObject)
                 {
                     string SenderText, RecipientText;
-                    JSONObject _01 = RegionNode.AsArray[0].AsObject["Regions"].AsArray[0].AsObject;
-                    JSONObject _02 = RegionNode.AsArray[0].AsObject["Regions"].AsArray[1].AsObject;
+                    JSONObject FirstRegion = RegionNode.AsArray[0].AsObject["Regions"].AsArray[0].AsObject;
+                    JSONObject SecondRegion = RegionNode.AsArray[0].AsObject["Regions"].AsArray[1].AsObject;
 
-                    if (_01["ID"].Value == "Sender")
+                    if (FirstRegion["ID"].Value == "Sender")
                     {
-                        SenderText = _01["Text"];
-                        RecipientText = _02["Text"];
+                        SenderText = FirstRegion["Text"];
+                        RecipientText = SecondRegion["Text"];
                     }
                     else
                     {
-                        SenderText = _02["Text"];
-                        RecipientText = _01["Text"];
+                        SenderText = SecondRegion["Text"];
+                        RecipientText = FirstRegion["Text"];
                     }
 
                     try
@@ -943,15 +943,15 @@ namespace FairbrieftClient.UI
                 string HOCRData = PdfModule.GetHOCR(InternalPath, "1", SettingsManager.LicenseCompany, SettingsManager.LicenseKey);
                 using (var Job = new TextToolboxJob())
                 {
-                    byte[] Pointer = Encoding.UTF8.GetBytes(HOCRData);
+                    byte[] HOCRBytes = Encoding.UTF8.GetBytes(HOCRData);
                     unsafe
                     {
-                        fixed (byte* p = Pointer)
+                        fixed (byte* p = HOCRBytes)
                         {
                             // The hOCR text goes to the job as the address and length of a pinned
                             // buffer. Everything that runs the job and reads its output stays
                             // inside the fixed block so the memory cannot move while in use.
-                            Job.SetProperty(TextToolboxProperty.InputFilename, $"#;{(IntPtr)p}#{Pointer.Count()}");
+                            Job.SetProperty(TextToolboxProperty.InputFilename, $"#;{(IntPtr)p}#{HOCRBytes.Count()}");
                             Job.SetProperty(TextToolboxProperty.AddressRecognition, "1");
                             if (Job.ExecuteNoThrow() == 0)
                             {
@@ -2009,8 +2009,8 @@ namespace FairbrieftClient.UI
         /// </summary>
         public override bool Equals(object obj)
         {
-            return obj is JobData library &&
-                   Path == library.Path;
+            return obj is JobData Other &&
+                   Path == Other.Path;
         }
 
         public override int GetHashCode()

@@ -351,29 +351,29 @@ namespace FairbrieftClient.UI
                     tasksList.Add(Task.Run(() => job.SendSettings()));
                 }
 
-                int MinusTotal = totalCount;
+                int AwaitingSend = totalCount;
 
                 // This phase fills the bar from 50 to 100 percent. For example, 4 jobs with 1
                 // still awaiting the send give 100 * 7 / 8 = 87.5.
                 do
                 {
-                    MinusTotal = 0;
+                    AwaitingSend = 0;
                     foreach (var job in ViewModel.Jobs)
                     {
                         if (job.State == JobState.AwaitingSettingsSend)
                         {
-                            MinusTotal++;
+                            AwaitingSend++;
                         }
                     }
 
-                    double Progress = (100.0 * (totalCount + totalCount - MinusTotal)) / (totalCount * 2);
+                    double Progress = (100.0 * (totalCount + totalCount - AwaitingSend)) / (totalCount * 2);
                     Application.Current.Dispatcher.Invoke(() =>
                     {
                         return ProgressMask.ProgressBarValue = Progress;
                     });
 
                     Thread.Sleep(250);
-                } while (MinusTotal > 0);
+                } while (AwaitingSend > 0);
                 // Waiting here ensures every send has finished before the final states are
                 // counted. A faulted task throws here and lands in the catch below.
                 Task.WaitAll(tasksList.ToArray());

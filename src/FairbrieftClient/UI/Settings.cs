@@ -116,16 +116,16 @@ namespace FairbrieftClient.UI {
         /// HideSingleOptions is neither written by DumpSettings nor read by FromString, so its
         /// value lasts only for the session.
         /// </summary>
-        private bool privateHideSingleOptions;
+        private bool InternalHideSingleOptions;
 
         /// <summary>
         /// Should hide single selectable options like color mode or duplex
         /// </summary>
         public bool HideSingleOptions {
-            get { return privateHideSingleOptions; }
+            get { return InternalHideSingleOptions; }
             set {
-                if (privateHideSingleOptions != value) {
-                    privateHideSingleOptions = value;
+                if (InternalHideSingleOptions != value) {
+                    InternalHideSingleOptions = value;
                 }
             }
         }
@@ -474,7 +474,7 @@ namespace FairbrieftClient.UI {
             bool bw = true, color = true, simplex = true, duplex = true;
             var grammageCheck = new Func<Grammage, bool>(_ => true);
             var envelopeCheck = new Func<Envelope, bool>(_ => true);
-            var Confidentiality = new Func<Certified, bool>(_ => true);
+            var certifiedCheck = new Func<Certified, bool>(_ => true);
             if (Locked["Color".ToLower()] != null) {
                 var ModeIsColor = Locked["Color".ToLower()].AsBool;
                 bw = !ModeIsColor;
@@ -497,10 +497,10 @@ namespace FairbrieftClient.UI {
             }
             if (Locked["Certified".ToLower()] != null) {
                 if (Enum.TryParse<Certified>(Locked["Certified".ToLower()], true, out var LockedCertified)) {
-                    Confidentiality = (Cer) => Cer == LockedCertified;
+                    certifiedCheck = (Cer) => Cer == LockedCertified;
                 }
             }
-            return new FeaturesBuilder(bw, color, simplex, duplex, false, grammageCheck, envelopeCheck, Confidentiality, Features.GetSuitableEnvelopes);
+            return new FeaturesBuilder(bw, color, simplex, duplex, false, grammageCheck, envelopeCheck, certifiedCheck, Features.GetSuitableEnvelopes);
         }
         /// <summary>
         /// On the Germany channel, "featuresgermany.locked" is preferred and "locked" is the

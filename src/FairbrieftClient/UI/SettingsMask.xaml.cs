@@ -21,7 +21,7 @@ namespace FairbrieftClient.UI
   public partial class SettingsMask : UserControl, INotifyPropertyChanged
   {
     private SettingsManager Manager = SettingsManager.Instance;
-    private Regex OnlyNumbers = new Regex("[^0-9]+"); //regex that matches disallowed text
+    private Regex NonDigits = new Regex("[^0-9]+"); //regex that matches disallowed text
     private bool LanguageChanged = false;
     private bool IgnoreLanguageChange = false;
     /// <summary>
@@ -309,18 +309,18 @@ namespace FairbrieftClient.UI
 
           // Queued job paths go into a temp file joined by '|', and the restarted process receives
           // it via --ProxiedFiles.
-          string arguments = null;
+          string proxiedFilesPath = null;
           if (((JobsWindowViewModel)DataContext).Jobs.Count > 0)
           {
             string jobsText = "";
-            arguments = System.IO.Path.GetTempPath() + "\\files.txt";
+            proxiedFilesPath = System.IO.Path.GetTempPath() + "\\files.txt";
             foreach (JobData job in ((JobsWindowViewModel)DataContext).Jobs)
             {
               jobsText += job.Path + "|";
             }
             // This only runs when there is at least one job, so there is always a trailing '|' for
             // Substring to remove.
-            System.IO.File.WriteAllText(arguments, jobsText.Substring(0, jobsText.Length - 1));
+            System.IO.File.WriteAllText(proxiedFilesPath, jobsText.Substring(0, jobsText.Length - 1));
           }
 
           new CustomMessageBox(Window.GetWindow(this), Localization.Manager.Instance.GetLocalizedString("GlobalApplicationName"),
@@ -329,7 +329,7 @@ namespace FairbrieftClient.UI
           // Reload runs before the new process starts; the current app then shuts down, so the
           // login check below is never reached.
           SettingsManager.Instance.Reload();
-          System.Diagnostics.Process.Start(Application.ResourceAssembly.Location, String.IsNullOrWhiteSpace(arguments) ? "" : "--ProxiedFiles \"" + arguments +"\"");
+          System.Diagnostics.Process.Start(Application.ResourceAssembly.Location, String.IsNullOrWhiteSpace(proxiedFilesPath) ? "" : "--ProxiedFiles \"" + proxiedFilesPath +"\"");
           Application.Current.Shutdown();
           #endregion
         }
@@ -361,7 +361,7 @@ namespace FairbrieftClient.UI
     private void TextBoxPortPreviewTextInput(object sender, TextCompositionEventArgs e)
     {
       // The regex matches any non-digit, so text containing one is swallowed.
-      e.Handled = OnlyNumbers.IsMatch(e.Text);
+      e.Handled = NonDigits.IsMatch(e.Text);
     }
 
     private void TextBoxPortPasting(object sender, DataObjectPastingEventArgs e)
@@ -369,7 +369,7 @@ namespace FairbrieftClient.UI
       if (e.DataObject.GetDataPresent(typeof(String)))
       {
         String text = (String)e.DataObject.GetData(typeof(String));
-        if (!OnlyNumbers.IsMatch(text))
+        if (!NonDigits.IsMatch(text))
           return;
       }
       // Pastes are cancelled unless they are string data made only of digits.

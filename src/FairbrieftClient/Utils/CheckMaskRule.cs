@@ -71,7 +71,7 @@ namespace FairbrieftClient.Utils
                     throw new CheckMaskRuleException("Wrong number of parameters in rule");
 
                 var scopeandpages = ParseScope(parameters[0]);
-                var CoreType = ParseApplication(parameters[1]);
+                var CoreType = ParseCore(parameters[1]);
                 var area = ParseArea(parameters[2], parameters[3], parameters[4], parameters[5]);
 
                 return new CheckMaskRule(scopeandpages.Item1, scopeandpages.Item2, CoreType, area.Item1, area.Item2, parameters[6]);
@@ -210,7 +210,7 @@ namespace FairbrieftClient.Utils
             return Tuple.Create(scope, pages);
         }
 
-        private static CheckMaskRuleCore ParseApplication(string Text)
+        private static CheckMaskRuleCore ParseCore(string Text)
         {
             // This default is never returned, because parsing either overwrites it or throws.
             CheckMaskRuleCore core = CheckMaskRuleCore.Allowed;

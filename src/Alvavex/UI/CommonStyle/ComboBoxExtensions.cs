@@ -17,7 +17,7 @@ namespace Alvavex.UI.CommonStyle
         }
         public static object GetPreview(UIElement Element) => (object)Element.GetValue(PreviewProperty);
 
-        public static readonly DependencyProperty PreviewIsUsedProperty = DependencyProperty.RegisterAttached("PreviewIsUsed", typeof(bool), typeof(ComboBoxExtensions), new PropertyMetadata(false, PropertyChangedCallback));
+        public static readonly DependencyProperty PreviewIsUsedProperty = DependencyProperty.RegisterAttached("PreviewIsUsed", typeof(bool), typeof(ComboBoxExtensions), new PropertyMetadata(false, PreviewIsUsedChanged));
         public static void SetPreviewIsUsed(UIElement Element, bool Value) => Element.SetValue(PreviewIsUsedProperty, Value);
         public static bool GetPreviewIsUsed(UIElement Element) => (bool)Element.GetValue(PreviewIsUsedProperty);
 
@@ -25,7 +25,7 @@ namespace Alvavex.UI.CommonStyle
         /// Runs on every change of PreviewIsUsed, true or false, and adds a new set of handlers
         /// each time; none are removed here.
         /// </summary>
-        public static void PropertyChangedCallback(DependencyObject DepObj, DependencyPropertyChangedEventArgs Args)
+        public static void PreviewIsUsedChanged(DependencyObject DepObj, DependencyPropertyChangedEventArgs Args)
         {
             if(DepObj is ComboBox Combo)
             {
@@ -40,11 +40,11 @@ namespace Alvavex.UI.CommonStyle
                 {
                     // Under the pointer, an item container previews its item; elsewhere the
                     // preview falls back to the selected item.
-                    if (Combo.ContainerFromElement(e.OriginalSource as DependencyObject) is DependencyObject CurrentTreeItem)
+                    if (Combo.ContainerFromElement(e.OriginalSource as DependencyObject) is DependencyObject HoveredContainer)
                     {
-                        object CurrentTreeViewItem = Combo.ItemContainerGenerator.ItemFromContainer(CurrentTreeItem);
-                        if (GetPreview(Combo) != CurrentTreeViewItem)
-                            SetPreview(Combo, CurrentTreeViewItem);
+                        object HoveredItem = Combo.ItemContainerGenerator.ItemFromContainer(HoveredContainer);
+                        if (GetPreview(Combo) != HoveredItem)
+                            SetPreview(Combo, HoveredItem);
                     }
                     else if(GetPreview(Combo) != Combo.SelectedItem)
                         SetPreview(Combo, Combo.SelectedItem);

@@ -16,6 +16,6 @@ namespace Alvavex.UI.CommonStyle
         /// <summary>
         /// The command parameter must be the TextBox itself; any other parameter is ignored.
         /// </summary>
-        public static ICommand ClearCmd = new ExtensionCmd(Param => { if (Param is TextBox Text) { Text.Clear(); } });
+        public static ICommand ClearCmd = new ExtensionCmd(Param => { if (Param is TextBox Box) { Box.Clear(); } });
     }
 }

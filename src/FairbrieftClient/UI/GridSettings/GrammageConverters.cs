@@ -42,10 +42,10 @@ namespace FairbrieftClient.UI.GridSettings
             IFeatures features = value as IFeatures;
             if (features != null)
             {
-                FairbrieftPrinterSettings.Grammage? env = parameter as FairbrieftPrinterSettings.Grammage?;
-                if (env.HasValue)
+                FairbrieftPrinterSettings.Grammage? grammage = parameter as FairbrieftPrinterSettings.Grammage?;
+                if (grammage.HasValue)
                 {
-                    if (features.IsGrammageEnabled(env.Value))
+                    if (features.IsGrammageEnabled(grammage.Value))
                         return Visibility.Visible;
                     else
                         return Visibility.Collapsed;

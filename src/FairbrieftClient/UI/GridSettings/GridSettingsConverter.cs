@@ -125,13 +125,13 @@ namespace FairbrieftClient.UI.GridSettings
         {
             if (value is int && param is int)
             {
-                int Value2 = (int)value;
+                int Attempts = (int)value;
                 int Target = (int)param;
-                if (Target == 1 && (Value2 == 1))
+                if (Target == 1 && (Attempts == 1))
                 {
                     return "../Resources/send_1attempt.png";
                 }
-                if (Target == 2 && (Value2 == 2))
+                if (Target == 2 && (Attempts == 2))
                 {
                     return "../Resources/send_2attempt.png";
                 }

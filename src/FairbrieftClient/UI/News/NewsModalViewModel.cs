@@ -23,24 +23,24 @@ namespace FairbrieftClient.UI.News
         static private readonly double OpacityEnabled = 1.0;
         static private readonly double OpacityDisabled = 0.25;
 
-        private int InternalCurrentPage;
+        private int InternalCurrentPageIndex;
         public int CurrentPageIndex
         {
             get
             {
-                return InternalCurrentPage;
+                return InternalCurrentPageIndex;
             }
             set
             {
                 // Unchanged or out-of-range values are ignored without any change notification, so
                 // the index stays within 0..Pages.Count-1.
-                if(value != InternalCurrentPage && value >= 0 && value < Pages.Count)
+                if(value != InternalCurrentPageIndex && value >= 0 && value < Pages.Count)
                 {
                     int NextIndex = value + 1;
 
-                    // Compares against the old index, so this must run before InternalCurrentPage
+                    // Compares against the old index, so this must run before InternalCurrentPageIndex
                     // is overwritten.
-                    AnimFrom = value > InternalCurrentPage ? LTRFrom : RTLFrom;
+                    AnimFrom = value > InternalCurrentPageIndex ? LTRFrom : RTLFrom;
                     // Seen is only ever set to true, once the last page is reached (index 3 of
                     // four pages).
                     if (NextIndex == Pages.Count)
@@ -50,7 +50,7 @@ namespace FairbrieftClient.UI.News
                     RightArrowOpacity = NextIndex == Pages.Count ? OpacityDisabled : OpacityEnabled;
 
                     // Assigned only after the derived values, which need the old index.
-                    InternalCurrentPage = value;
+                    InternalCurrentPageIndex = value;
 
                     OnPropertyChanged(nameof(AnimFrom));
                     OnPropertyChanged(nameof(LeftArrowOpacity));
