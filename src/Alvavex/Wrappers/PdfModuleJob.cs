@@ -57,8 +57,7 @@ namespace Alvavex.Wrappers
         public void Execute() {
             var status = lib_.execute(getHandle());
             if (status > 0) {
-                var x = getErrorText();
-                throw new JobException(x, status);
+                throw new JobException(getErrorText(), status);
             }
         }
 
@@ -79,8 +78,7 @@ namespace Alvavex.Wrappers
         public void SetProperty(string key, string value) {
             var res = lib_.setProperty(getHandle(), key, value);
             if (res > 0) {
-                var x = getErrorText();
-                throw new JobException(x, res);
+                throw new JobException(getErrorText(), res);
             }
         }
 
@@ -98,8 +96,7 @@ namespace Alvavex.Wrappers
             string value = "";
             var res = lib_.getProperty(getHandle(), key, out value);
             if (res > 0) {
-                var x = getErrorText();
-                throw new JobException(x, res);
+                throw new JobException(getErrorText(), res);
             }
             return value;
         }

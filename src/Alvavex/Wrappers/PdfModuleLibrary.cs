@@ -132,15 +132,13 @@ namespace Alvavex.Wrappers
 
         public uint execute(IntPtr job) {
             var funct = (executeDel)Marshal.GetDelegateForFunctionPointer(functionExecute_, typeof(executeDel));
-            executeDel handler = funct;
-            return handler(job);
+            return funct(job);
         }
 
         public uint setProperty(IntPtr job, string key, string value)
         {
             var funct = (setJobPropertyDel)Marshal.GetDelegateForFunctionPointer(functionSetProperty_, typeof(setJobPropertyDel));
-            setJobPropertyDel handler = funct;
-            return handler(job, key, value, (UIntPtr)value.Length);
+            return funct(job, key, value, (UIntPtr)value.Length);
         }
 
         public uint getProperty(IntPtr job, string path, out string prop, int defaultCapacity = 1024)
@@ -149,8 +147,7 @@ namespace Alvavex.Wrappers
             var sbd = new StringBuilder(defaultCapacity);
             UIntPtr length = (UIntPtr)sbd.Capacity;
             var funct = (getJobPropertyDel)Marshal.GetDelegateForFunctionPointer(functionGetProperty_, typeof(getJobPropertyDel));
-            getJobPropertyDel handler = funct;
-            uint status = handler(job, path, sbd, ref length);
+            uint status = funct(job, path, sbd, ref length);
             if (status == 0)
             {
                 prop = sbd.ToString();
@@ -174,16 +171,14 @@ namespace Alvavex.Wrappers
             var funct = (createJobDel)Marshal.GetDelegateForFunctionPointer(
                                                                 functionJobCreate_,
                                                                 typeof(createJobDel));
-            createJobDel handler = funct;
-            return handler(ref ptr);
+            return funct(ref ptr);
         }
 
         public uint freeJob(ref IntPtr ptr) {
             var funct = (freeJobDel)Marshal.GetDelegateForFunctionPointer(
                                                                 functionJobFree_,
                                                                 typeof(freeJobDel));
-            freeJobDel handler = funct;
-            return handler(ref ptr);
+            return funct(ref ptr);
         }
 
         public uint getVersion()
@@ -191,8 +186,7 @@ namespace Alvavex.Wrappers
             var funct = (getVersionDel)Marshal.GetDelegateForFunctionPointer(
                                                                 functionGetVersion_,
                                                                 typeof(getVersionDel));
-            getVersionDel handler = funct;
-            return handler();
+            return funct();
         }
 
         public string getVersionText()
@@ -200,12 +194,11 @@ namespace Alvavex.Wrappers
             var funct = (getVersionTextDel)Marshal.GetDelegateForFunctionPointer(
                                                                 functionGetVersionText_,
                                                                 typeof(getVersionTextDel));
-            getVersionTextDel handler = funct;
             var sb = new StringBuilder(1000);
             uint length = (uint)sb.Capacity;
 
 
-            handler(sb, (UIntPtr)length);
+            funct(sb, (UIntPtr)length);
             return sb.ToString();
         }
 

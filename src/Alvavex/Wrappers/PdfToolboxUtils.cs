@@ -139,8 +139,7 @@ namespace Alvavex.Wrappers
                 job.SetProperty(AlvavexProperty.FlattenFormfields, "1");
 
                 job.Execute();
-                var documentReplacedFonts = job.GetProperty(AlvavexProperty.DocumentReplacedFonts);
-                return documentReplacedFonts;
+                return job.GetProperty(AlvavexProperty.DocumentReplacedFonts);
             }
         }
 

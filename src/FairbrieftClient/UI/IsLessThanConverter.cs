@@ -24,24 +24,20 @@ namespace FairbrieftClient.UI
             // as 0.
             if (values[0] is int)
             {
-                var val = (int?)values[0];
-                ValueInteger = val ?? 0;
+                ValueInteger = (int)values[0];
             }
             else if (values[0] is Int64)
             {
-                var val = (long?)values[0];
-                ValueInteger = val ?? 0;
+                ValueInteger = (long)values[0];
             }
 
             if (values[1] is int)
             {
-                var val = (int?)values[1];
-                ValueLimit = val ?? 0;
+                ValueLimit = (int)values[1];
             }
             else if (values[1] is Int64)
             {
-                var val = (long?)values[1];
-                ValueLimit = val ?? 0;
+                ValueLimit = (long)values[1];
             }
 
             // Both sides widened to long so an int count compares correctly against a long limit;

@@ -109,8 +109,7 @@ namespace FairbrieftClient.UI
                     if (Alvavex.Wrappers.PdfModule.TestFileEncrypted(EscapedInput, LC, LK))
                     {
                         SourceFile = FilePath;
-                        string NewFile = await ProcessEncryptedFile(Path.GetFileName(FilePath), EscapedInput, LC, LK, Duplex);
-                        FilePath = NewFile;
+                        FilePath = await ProcessEncryptedFile(Path.GetFileName(FilePath), EscapedInput, LC, LK, Duplex);
                         // A null path means the user cancelled the password prompt, so no job is
                         // added.
                         if (FilePath == null)
@@ -338,7 +337,6 @@ namespace FairbrieftClient.UI
         /// </summary>
         private void RetryClick(object sender, RoutedEventArgs e)
         {
-            JobsWindowViewModel ViewModel = (JobsWindowViewModel)DataContext;
             foreach (JobData Job in JobDataGrid.SelectedItems)
             {
                 // Only failed jobs are retried. The state is set first so the grid updates before
@@ -403,11 +401,10 @@ namespace FairbrieftClient.UI
             {
                 JobsWindowViewModel ViewModel = (JobsWindowViewModel)DataContext;
                 JobData NewJob = Element.DataContext as JobData;
-                JobData SelectJob = NewJob;
                 // Writes only on change, so the SelectedJob binding does not fire for nothing.
-                if (NewJob != null && SelectJob != ViewModel.SelectedJob)
+                if (NewJob != null && NewJob != ViewModel.SelectedJob)
                 {
-                    ViewModel.SelectedJob = SelectJob;
+                    ViewModel.SelectedJob = NewJob;
                 }
             }
         }

@@ -46,11 +46,8 @@ namespace FairbrieftClient.UI
             if (Stored.Remember && !String.IsNullOrWhiteSpace(Stored.Username) && !String.IsNullOrWhiteSpace(Stored.Password))
                 _ = ViewModel.CheckLogin();
 
-            SolidColorBrush brush;
-
             if (TryFindResource("AccentColor") is Color color) {
-                brush = new SolidColorBrush(color);
-                AccentColorBrush = brush;
+                AccentColorBrush = new SolidColorBrush(color);
             }
         }
 

@@ -447,8 +447,7 @@ namespace FairbrieftClient.UI {
             }
             var Validated = false;
             try {
-                var SafeURI = new Uri(BaseURL);
-                var Host = SafeURI.Host;
+                var Host = new Uri(BaseURL).Host;
                 foreach (var AllowedDomain in Alvavex.Wrappers.FairbrieftPrinterSettings.AllowedDomains) {
                     if (Host.EndsWith(AllowedDomain)) {
                         Validated = true;

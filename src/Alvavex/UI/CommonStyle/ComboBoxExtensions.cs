@@ -15,7 +15,7 @@ namespace Alvavex.UI.CommonStyle
             if(Value is ComboBoxItem Item) { Element.SetValue(PreviewProperty, new ComboBoxItem() { Content = Item.Content }); }
             else { Element.SetValue(PreviewProperty, Value); }
         }
-        public static object GetPreview(UIElement Element) => (object)Element.GetValue(PreviewProperty);
+        public static object GetPreview(UIElement Element) => Element.GetValue(PreviewProperty);
 
         public static readonly DependencyProperty PreviewIsUsedProperty = DependencyProperty.RegisterAttached("PreviewIsUsed", typeof(bool), typeof(ComboBoxExtensions), new PropertyMetadata(false, PreviewIsUsedChanged));
         public static void SetPreviewIsUsed(UIElement Element, bool Value) => Element.SetValue(PreviewIsUsedProperty, Value);

@@ -11,7 +11,7 @@ namespace Alvavex.UI.CommonStyle
         /// Value is cast to string, so a non-string value throws InvalidCastException.
         /// </summary>
         public static void SetPlaceholder(UIElement Element, object Value) => Element.SetValue(PlaceholderProperty, (string)Value);
-        public static object GetPlaceholder(UIElement Element) => (string)Element.GetValue(PlaceholderProperty);
+        public static object GetPlaceholder(UIElement Element) => Element.GetValue(PlaceholderProperty);
 
         /// <summary>
         /// The command parameter must be the TextBox itself; any other parameter is ignored.

@@ -52,10 +52,9 @@ namespace FairbrieftClient.UI.GridSettings
                 object Argument = Panel.Tag;
                 if (Argument is Grammage)
                 {
-                    Grammage G = (Grammage)Argument;
                     // This writes through the dependency property, so a TwoWay binding on Grammage
                     // carries the choice outward.
-                    Grammage = G;
+                    Grammage = (Grammage)Argument;
                 }
             }
         }

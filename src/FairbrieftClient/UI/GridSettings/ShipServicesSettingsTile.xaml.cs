@@ -68,16 +68,16 @@ namespace FairbrieftClient.UI.GridSettings
         /// </summary>
         private void PriorityMouseUp(object sender, MouseButtonEventArgs e)
         {
-            int NewValue;
+            Priority NewValue;
             if (Priority != Priority.STANDARD)
             {
-                NewValue = (int)Priority.STANDARD;
+                NewValue = Priority.STANDARD;
             }
             else
             {
-                NewValue = (int)Priority.WITHIN_24H;
+                NewValue = Priority.WITHIN_24H;
             }
-            Priority = (Priority)NewValue;
+            Priority = NewValue;
         }
 
         /// <summary>
