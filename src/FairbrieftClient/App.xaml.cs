@@ -199,7 +199,7 @@ namespace FairbrieftClient
 				CleanUpTemp();
 				QuickLogger.LogInfo("Goodbye");
 				// Trim log file to 10MB
-				QuickLogger.TrimLogFile(10 * 1024 * 1024);
+				QuickLogger.TrimLogFile();
 
 			} catch(Exception ex) {
 				QuickLogger.LogError("Something went wrong: " + ex.ToString());

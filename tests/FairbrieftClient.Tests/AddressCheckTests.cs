@@ -27,7 +27,7 @@ namespace FairbrieftClient.Tests
             var Error = Assert.Throws<JobException>(() => PdfModule.GetVersionInfo(PdfModule.EscapeInputFilename("/tmp/letter.pdf"),
                 SettingsManager.LicenseCompany, SettingsManager.LicenseKey));
 
-            Assert.Equal(20008u, Error.ErrorCode); // ErrorType.License
+            Assert.Equal((uint)ErrorType.License, Error.ErrorCode);
             Assert.Equal("License not valid", Error.Message);
         }
     }

@@ -183,7 +183,7 @@ namespace Alvavex.Wrappers {
                 module.SetProperty(AlvavexProperty.LicenseKey, licenseKey);
 
                 module.SetProperty(AlvavexProperty.InputFilename, filename);
-                return module.ExecuteNoThrow() == 20011;
+                return module.ExecuteNoThrow() == (uint)ErrorType.PasswordNotAccepted;
             }
         }
 

@@ -1550,7 +1550,7 @@ namespace FairbrieftClient.UI
 
                     switch (ret)
                     {
-                        case 0:
+                        case (uint)ErrorCode.OK:
                             {
                                 UInt64 UploadedID;
                                 if (UInt64.TryParse(Job.GetProperty("JobID"), out UploadedID))
@@ -1592,7 +1592,7 @@ namespace FairbrieftClient.UI
                         // param is the violation text. With two, the second param is a mask that
                         // is re-run locally on InternalPath to get a violation text this client
                         // can turn into shapes.
-                        case 5: // FairbrieftJob.ErrorCode.CheckMask
+                        case (uint)ErrorCode.CheckMask:
                             {
                                 QuickLogger.LogWarning($"Server checkmask error for job: {this}");
                                 String LastServerReply = Job.GetProperty(FairbrieftProperties.LastServerReply);
@@ -1649,7 +1649,7 @@ namespace FairbrieftClient.UI
                                 return;
                             }
                         case 3: // DotNetAlvavexException
-                        case 4: // FairbrieftServerException
+                        case (uint)ErrorCode.Server:
                             {
                                 String LastServerReply = Job.GetProperty(FairbrieftProperties.LastServerReply);
                                 String ErrorMessage = Job.GetProperty(FairbrieftProperties.ErrorMessage);
@@ -1704,7 +1704,7 @@ namespace FairbrieftClient.UI
                     }
 
                     // This is reached for return codes without their own case and for the breaks
-                    // out of case 5.
+                    // out of the CheckMask case.
                     State = JobState.CannotUpload;
                     String InnerErrorMessage = Job.GetProperty(FairbrieftProperties.ErrorMessage);
                     QuickLogger.LogError($"Execute returned {ret} ({InnerErrorMessage}) for job: {this}");
@@ -1888,7 +1888,7 @@ namespace FairbrieftClient.UI
                     uint ret = Job.ExecuteNoThrow();
                     switch (ret)
                     {
-                        case 0:
+                        case (uint)ErrorCode.OK:
                             {
                                 if (Manager.Bearer != Job.GetProperty(FairbrieftProperties.Authorization))
                                 {
@@ -1906,7 +1906,7 @@ namespace FairbrieftClient.UI
                                 }
                             }
                             return;
-                        case 4: // FairbrieftServerException
+                        case (uint)ErrorCode.Server:
                             String LastServerReply = Job.GetProperty(FairbrieftProperties.LastServerReply);
                             String ErrorMessage = Job.GetProperty(FairbrieftProperties.ErrorMessage);
                             QuickLogger.LogError($"Execute returned {ret} ({ErrorMessage}) for job: {this}");

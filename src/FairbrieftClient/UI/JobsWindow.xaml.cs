@@ -616,7 +616,7 @@ namespace FairbrieftClient.UI
             try
             {
                 Message msgObj = Message.Create(hwnd, msg, wParam, lParam);
-                switch ((uint)msgObj.Msg)
+                switch (msgObj.Msg)
                 {
                     // WM_ENTERSIZEMOVE
                     case 0x0231:
@@ -645,8 +645,7 @@ namespace FairbrieftClient.UI
                         }
                         break;
 
-                    // WM_COPYDATA
-                    case 0x004A:
+                    case AlvavexConstants.WM_COPYDATA:
                         QuickLogger.LogInfo("WM_COPYDATA received");
                         // lpData is valid only while this message is being handled, so the string
                         // is copied out before returning.

@@ -82,7 +82,7 @@ namespace FairbrieftClient.UI
                     QuickLogger.LogInfo($"User failed to log in with: {Manager.Settings.Username}");
                     LoginErrorLabel.Visibility = Visibility.Visible;
                     // Add more context for proxy
-                    if (Result == 3)
+                    if (Result == (int)Alvavex.Wrappers.ErrorCode.CURL)
                     {
                         LoginErrorLabel.Text = Localization.Manager.Instance.GetLocalizedString("LoginMaskLoginErrorProxy");
                     }
